@@ -78,7 +78,7 @@ namespace MetaVideoEditorEvolved.ViewModel
             var pluginListCopy = new List<IPlugin>(Kernel.Instance.Plugins);
             foreach (var p in pluginListCopy) Kernel.Instance.DeletePlugin(p);
 
-            ProviderPlugin = new ObservableCollection<CheckPlugin>(PluginSourceCollection.Instance.AvailablePlugins.Where(plugin => plugin.Type == PluginType.PROVIDER).Select(plugin => new CheckPlugin() { Plugin = plugin, Enable = true }));
+            ProviderPlugin = new ObservableCollection<CheckPlugin>(PluginSourceCollection.Instance.AvailablePlugins.Where(plugin => plugin.Type == PluginType.Provider).Select(plugin => new CheckPlugin() { Plugin = plugin, Enable = true }));
         }
 
         private void InitializeCommand()
