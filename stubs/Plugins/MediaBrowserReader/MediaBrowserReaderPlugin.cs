@@ -32,7 +32,7 @@ namespace MediaBrowserReader
                 saved = (Item)new XmlSerializer(typeof(Item)).Deserialize(stream);
             }
 
-            foreach (var property in typeof(Item).GetProperties().Where(p => p.CanWrite && !ScannedProperties.Contains(p.Name)))
+            foreach (var property in typeof(Item).GetProperties().Where(p => !ScannedProperties.Contains(p.Name)))
             {
                 property.SetValue(item, property.GetValue(saved, null), null);
             }
