@@ -46,9 +46,14 @@ namespace MetaVideoEditorEvolved.Tests
                     Assert.All(save.Items, i => Assert.Equal(ActionStatus.Success, i.Status));
                     Assert.All(save.Items, i => Assert.False(i.Item.HasChanged));
                     save.CloseCommand.Execute(null);
+
+                    Directory.Delete(Path.Combine(this.Media, "Classics"), true);
+                    var failed = new MultiAutoSearchVM(elements, true);
+                    PumpUntil(() => failed.IsComplete);
+                    Assert.Equal(new[] { ActionStatus.Success, ActionStatus.Error }, failed.Items.Select(i => i.Status).ToArray());
                 });
 
-            Assert.Equal(4, changed.Count);
+            Assert.Equal(6, changed.Count);
             Assert.Contains("In space", File.ReadAllText(Path.Combine(this.Media, "Alien/mymovies.xml")));
             Assert.Equal(WindowType.MultiAutoSearch, closed.Single().WindowToClose);
         }
@@ -100,11 +105,13 @@ namespace MetaVideoEditorEvolved.Tests
             this.MakeFile("Metropolis/metropolis.mkv");
             File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "user-dirs.dirs"), "XDG_DESKTOP_DIR=\"" + this.Media + "\"\n");
 
+            CreateMediaFolderVM vm = null;
+            Timer timer = null;
             OnUiThread(() =>
                 {
-                    var vm = new CreateMediaFolderVM();
+                    vm = new CreateMediaFolderVM();
                     Assert.False(vm.ExecuteCommand.CanExecute(null));
-                    var timer = new Timer { Interval = 200, Enabled = true };
+                    timer = new Timer { Interval = 200, Enabled = true };
                     timer.Tick += (s, e) =>
                         {
                             timer.Stop();
@@ -126,6 +133,29 @@ namespace MetaVideoEditorEvolved.Tests
             Assert.True(File.Exists(Path.Combine(this.Media, "Brazil/Brazil.mkv")));
             Assert.True(File.Exists(Path.Combine(this.Media, "Metropolis/metropolis.mkv")));
             Assert.Empty(new CreateMediaFolderHelper(this.Media).GetMediaFolder());
+
+            this.MakeFile("Brazil.mkv");
+            Form report = null;
+            OnUiThread(() =>
+                {
+                    timer.Start();
+                    vm.ChooseDirectoryCommand.Execute(null);
+                    var reportTimer = new Timer { Interval = 200, Enabled = true };
+                    reportTimer.Tick += (s, e) =>
+                        {
+                            report = Application.OpenForms.Cast<Form>().FirstOrDefault();
+                            if (report != null)
+                            {
+                                reportTimer.Stop();
+                                report.Close();
+                            }
+                        };
+                    vm.ExecuteCommand.Execute(null);
+                    PumpUntil(() => vm.CloseCommand.CanExecute(null));
+                    reportTimer.Stop();
+                });
+
+            Assert.NotNull(report);
         }
     }
 }

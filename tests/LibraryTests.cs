@@ -89,6 +89,8 @@ namespace MetaVideoEditorEvolved.Tests
             Assert.Equal(new[] { "/trailers/alien.mov" }, cleared.TrailerFiles);
             Assert.Null(cleared.Overview);
             Assert.Equal(alien.Id, cleared.Id);
+            this.Helper.SyncItemToEngine(cleared);
+            Assert.Null(alien.Overview);
 
             this.Helper.ClearCache();
             Assert.Empty(Directory.GetFiles(ApplicationPaths.AppCachePath));

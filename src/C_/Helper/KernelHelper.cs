@@ -372,7 +372,7 @@ namespace MetaVideoEditorEvolved.Helper
         public void SyncItemToEngine(Item newItem)
         {
             var originalMveItem = KernelSessionManager.SessionInstance.RealKernel.ItemCollection.ItemsList.First(i => i.Id == newItem.Id.ToString());
-            CopyDataFromCache(newItem, originalMveItem);
+            CopyDataFromCache(originalMveItem, newItem);
         }
 
         #endregion

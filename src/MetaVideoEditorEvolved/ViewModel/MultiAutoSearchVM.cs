@@ -47,6 +47,16 @@ namespace MetaVideoEditorEvolved.ViewModel
             this.bwAutoSearch.WorkerReportsProgress = true;
             this.bwAutoSearch.RunWorkerCompleted += (o1, args1) =>
                 {
+                    if (args1.Error != null)
+                    {
+                        Logger.LoggerInstance.ReportException("Error in " + this.TitleWindow, args1.Error);
+                        foreach (var mami in this.Items.Where(i => i.Status == ActionStatus.Uknown))
+                        {
+                            mami.Status = ActionStatus.Error;
+                            Messenger.Default.Send<MediaItemChanged>(new MediaItemChanged(mami));
+                        }
+                    }
+
                     this.IsComplete = true;
                 };
             this.bwAutoSearch.ProgressChanged += (o, args) =>

@@ -55,6 +55,14 @@ namespace MetaVideoEditorEvolved.ViewModel
                     helper.CreateMediaFolder(item);
                 }
             };
+
+            bwMoveMedia.RunWorkerCompleted += (s, e) =>
+            {
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message);
+                }
+            };
         }
 
         #endregion

@@ -63,8 +63,12 @@ namespace MetaVideoEditorEvolved.ViewModel {
                                                                                null,
                                                                                null));
             };
-            this.backgroundWorkerInstallPlugin.RunWorkerCompleted += (s, e)
-                    => Messenger.Default.Send(new CloseMessage() { WindowToClose = WindowType.SettingsWindow });
+            this.backgroundWorkerInstallPlugin.RunWorkerCompleted += (s, e) => {
+                if (e.Error != null) {
+                    System.Windows.Forms.MessageBox.Show(e.Error.Message);
+                }
+                Messenger.Default.Send(new CloseMessage() { WindowToClose = WindowType.SettingsWindow });
+            };
             this.Folders = new ObservableCollection<string>(Config.Instance.RootFolders);
             this.MediaBrowserFolders = new ObservableCollection<string>(FileUtil.GetMBfolders());
             this.IsActivateDebug = Config.Instance.EnableTraceLogging;
@@ -409,7 +413,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     if (this.removePlugin == null) {
                         this.removePlugin = new List<IPlugin>();
                     }
-                    this.removePlugin.Add(InstalledPluginSelected);
+                    if (this.addPlugin == null || !this.addPlugin.Remove(InstalledPluginSelected)) {
+                        this.removePlugin.Add(InstalledPluginSelected);
+                    }
                     InstalledPlugin.Remove(this.InstalledPluginSelected);
                 }, () => (InstalledPluginSelected != null)
                 );
@@ -423,7 +429,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     LocalPlugin.Remove(this.LocalPluginSelected);
                     LocalPlugin.Insert(--selectedIndex, selectedPlugin);
                     this.LocalPluginSelected = LocalPlugin.ElementAt(selectedIndex);
-                    LocalPlugin.ElementAt(selectedIndex).Options.Order = selectedIndex;
+                    foreach (IPlugin plugin in LocalPlugin) {
+                        plugin.Options.Order = LocalPlugin.IndexOf(plugin);
+                    }
                 }, () => (this.LocalPluginSelected != null && this.LocalPluginSelectedIndex != 0));
             }
         }
@@ -435,7 +443,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     LocalPlugin.Remove(this.LocalPluginSelected);
                     LocalPlugin.Insert(++selectedIndex, selectedPlugin);
                     this.LocalPluginSelected = LocalPlugin.ElementAt(selectedIndex);
-                    LocalPlugin.ElementAt(selectedIndex).Options.Order = selectedIndex;
+                    foreach (IPlugin plugin in LocalPlugin) {
+                        plugin.Options.Order = LocalPlugin.IndexOf(plugin);
+                    }
                 }, () => (this.LocalPluginSelected != null && this.LocalPluginSelectedIndex != LocalPlugin.Count - 1));
             }
         }
@@ -489,7 +499,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     ProviderPlugin.Remove(this.ProviderPluginSelected);
                     ProviderPlugin.Insert(--selectedIndex, selectedPlugin);
                     this.ProviderPluginSelected = ProviderPlugin.ElementAt(selectedIndex);
-                    ProviderPlugin.ElementAt(selectedIndex).Options.Order = selectedIndex;
+                    foreach (IPlugin plugin in ProviderPlugin) {
+                        plugin.Options.Order = ProviderPlugin.IndexOf(plugin);
+                    }
                 }, () => (this.ProviderPluginSelected != null && this.ProviderPluginSelectedIndex != 0));
             }
         }
@@ -501,7 +513,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     ProviderPlugin.Remove(this.ProviderPluginSelected);
                     ProviderPlugin.Insert(++selectedIndex, selectedPlugin);
                     this.ProviderPluginSelected = ProviderPlugin.ElementAt(selectedIndex);
-                    ProviderPlugin.ElementAt(selectedIndex).Options.Order = selectedIndex;
+                    foreach (IPlugin plugin in ProviderPlugin) {
+                        plugin.Options.Order = ProviderPlugin.IndexOf(plugin);
+                    }
                 }, () => (this.ProviderPluginSelected != null && this.ProviderPluginSelectedIndex != ProviderPlugin.Count - 1));
             }
         }
@@ -554,7 +568,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     SaverPlugin.Remove(this.SaverPluginSelected);
                     SaverPlugin.Insert(--selectedIndex, selectedPlugin);
                     this.SaverPluginSelected = SaverPlugin.ElementAt(selectedIndex);
-                    SaverPlugin.ElementAt(selectedIndex).Options.Order = selectedIndex;
+                    foreach (IPlugin plugin in SaverPlugin) {
+                        plugin.Options.Order = SaverPlugin.IndexOf(plugin);
+                    }
                 }, () => (this.SaverPluginSelected != null && this.SaverPluginSelectedIndex != 0));
             }
         }
@@ -566,7 +582,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     SaverPlugin.Remove(this.SaverPluginSelected);
                     SaverPlugin.Insert(++selectedIndex, selectedPlugin);
                     this.SaverPluginSelected = SaverPlugin.ElementAt(selectedIndex);
-                    SaverPlugin.ElementAt(selectedIndex).Options.Order = selectedIndex;
+                    foreach (IPlugin plugin in SaverPlugin) {
+                        plugin.Options.Order = SaverPlugin.IndexOf(plugin);
+                    }
                 }, () => (this.SaverPluginSelected != null && this.SaverPluginSelectedIndex != SaverPlugin.Count - 1));
             }
         }
