@@ -223,7 +223,7 @@ namespace MetaVideoEditorEvolved.Helper
 
         public string DownloadTrailer(string trailerFile, Entity.MediaItem item)
         {
-            return DownloadAndConverteTrailerFile(trailerFile, item, false, VideoType.None);
+            return DownloadAndConvertTrailerFile(trailerFile, item, false, VideoType.None);
         }
 
         public void PlayTrailer(string trailer)
@@ -244,12 +244,12 @@ namespace MetaVideoEditorEvolved.Helper
 
         public string DownloadAndConvertTrailer(string trailerFile, Entity.MediaItem item, VideoType format)
         {
-            return DownloadAndConverteTrailerFile(trailerFile, item, true, format);
+            return DownloadAndConvertTrailerFile(trailerFile, item, true, format);
 
         }
 
 
-        private string DownloadAndConverteTrailerFile(string trailerFile, Entity.MediaItem item, bool convert, VideoType format)
+        private string DownloadAndConvertTrailerFile(string trailerFile, Entity.MediaItem item, bool convert, VideoType format)
         {
             Logger.LoggerInstance.ReportVerbose("Start downloading trailer " + trailerFile);
 

@@ -137,10 +137,10 @@ namespace MetaVideoEditorEvolved.ViewModel
             //Add folder command
             AddFolderCommand = new RelayCommand(() =>
             {
-                FolderBrowserDialog fbg = new FolderBrowserDialog();
-                if (fbg.ShowDialog() == DialogResult.OK && !Folders.Contains(fbg.SelectedPath))
+                FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
+                if (folderBrowserDialog.ShowDialog() == DialogResult.OK && !Folders.Contains(folderBrowserDialog.SelectedPath))
                 {
-                    Folders.Add(fbg.SelectedPath);
+                    Folders.Add(folderBrowserDialog.SelectedPath);
                 }
             });
 

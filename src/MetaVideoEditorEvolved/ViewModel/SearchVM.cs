@@ -105,10 +105,10 @@ namespace MetaVideoEditorEvolved.ViewModel
         {
             new WaitingWindow(() =>
             {
-                var newTodo = ProvidersUtil.Fetch(this.searchResultSelected.ResultItem);
+                var fetchedItem = ProvidersUtil.Fetch(this.searchResultSelected.ResultItem);
                 var currentItemKernel =
                             KernelSessionManager.SessionInstance.RealKernel.ItemCollection.ItemsList.First(media => media.Id == this.currentItem.Id.ToString());
-                var newItem = currentItemKernel.UpdateItem(newTodo);
+                var newItem = currentItemKernel.UpdateItem(fetchedItem);
                 this.kernelHelper.SyncItemToEngine(newItem);
 
                 DispatcherHelper.UIDispatcher.Invoke(new Action(() =>

@@ -22,7 +22,7 @@ namespace MetaVideoEditorEvolved.ViewModel {
 
         IPlugin pluginSelected;
         IPlugin installedPluginSelected;
-        IPlugin availabledPluginSelected;
+        IPlugin availablePluginSelected;
         IPlugin localPluginSelected;
         IPlugin providerPluginSelected;
         IPlugin saverPluginSelected;
@@ -377,9 +377,9 @@ namespace MetaVideoEditorEvolved.ViewModel {
         }
 
         public IPlugin AvailablePluginSelected {
-            get { return this.availabledPluginSelected; }
+            get { return this.availablePluginSelected; }
             set {
-                this.availabledPluginSelected = value;
+                this.availablePluginSelected = value;
                 this.PluginSelected = value;
                 this.RaisePropertyChanged("AvailablePluginSelected");
             }
