@@ -29,9 +29,7 @@ namespace MetaVideoEditorEvolved.Helper
 
         public string ValidateModifiedItemCollection()
         {
-            var response = string.Empty;
-
-            return response;
+            return string.Empty;
         }
 
         public string ValidateItem(VideoMediaElement itemToValidate)
@@ -121,7 +119,7 @@ namespace MetaVideoEditorEvolved.Helper
             var guidStr = element.Tag as string;
             if (!string.IsNullOrEmpty(guidStr))
             {
-                var mveItem = (Kernel.Instance.ItemCollection.ItemsList.Where(candidate => candidate.Id == guidStr)).FirstOrDefault();
+                var mveItem = Kernel.Instance.ItemCollection.ItemsList.Where(candidate => candidate.Id == guidStr).FirstOrDefault();
                 switch (mveItem.Type)
                 {
                     case(mveEngine.Entity.Movie):
@@ -281,13 +279,13 @@ namespace MetaVideoEditorEvolved.Helper
                         {
                             newPath = path.Replace(Path.GetExtension(path), ".mpg");
                             Exproc.StartInfo.Arguments = "\"" + path + "\" --sout=#transcode{" + "vcodec=mp2v,vb=4096,acodec=mp2a,ab=192,scale=1,channels=2,deinterlace,audio-sync}" +
-                                                     ":standard{access=file,dst=\"" + "" + "" + newPath + "" + "\",mux=ps} vlc://quit";
+                                                     ":standard{access=file,dst=\"" + newPath + "\",mux=ps} vlc://quit";
                         }
                     if (format == VideoType.Ts)
                         {
                             newPath = path.Replace(Path.GetExtension(path), ".ts");
                             Exproc.StartInfo.Arguments = "\"" + path + "\" --sout=#transcode{" + "vcodec=h264,acodec=mp3}" +
-                                                     ":standard{access=file,dst=\"" + "" + "" + newPath + "" + "\",mux=ts} vlc://quit";
+                                                     ":standard{access=file,dst=\"" + newPath + "\",mux=ts} vlc://quit";
                         }
                     Exproc.Start();
                     return newPath;
@@ -371,7 +369,7 @@ namespace MetaVideoEditorEvolved.Helper
 
         public void SyncItemToEngine(Item newItem)
         {
-            var originalMveItem = KernelSessionManager.SessionInstance.RealKernel.ItemCollection.ItemsList.First(i => i.Id == newItem.Id.ToString());
+            var originalMveItem = KernelSessionManager.SessionInstance.RealKernel.ItemCollection.ItemsList.First(i => i.Id == newItem.Id);
             CopyDataFromCache(originalMveItem, newItem);
         }
 

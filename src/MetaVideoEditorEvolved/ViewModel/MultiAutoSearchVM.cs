@@ -67,7 +67,7 @@ namespace MetaVideoEditorEvolved.ViewModel
                         var mami = it[0] as MultiAutoSearchItem;
                         var itemResult = it[1] as Item;
                         itemResult.CopyToMediaUiEntity(mami.Item);
-                        if (((FileMediaElement)mami.Item).HasChanged)
+                        if (mami.Item.HasChanged)
                         {
                             mami.Status = ActionStatus.Success;
                         }
@@ -82,7 +82,7 @@ namespace MetaVideoEditorEvolved.ViewModel
                     {
                         var mami = args.UserState as MultiAutoSearchItem;
                         mami.Status = ActionStatus.Success;
-                        ((FileMediaElement)mami.Item).HasChanged = false;
+                        mami.Item.HasChanged = false;
                         Messenger.Default.Send<MediaItemChanged>(new MediaItemChanged(mami));
                     }
 
