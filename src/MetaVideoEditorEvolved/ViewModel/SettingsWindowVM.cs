@@ -1,11 +1,15 @@
 namespace MetaVideoEditorEvolved.ViewModel {
     using GalaSoft.MvvmLight;
-    using GalaSoft.MvvmLight.Command; using MetaVideoEditorEvolved.Messages;
+    using GalaSoft.MvvmLight.Command;
+    using MetaVideoEditorEvolved.Messages;
     using mveEngine;
     using System;
-    using System.Collections.Generic; using System.ComponentModel;
-    using System.Collections.ObjectModel; using System.Linq;
-    using System.Windows; using System.Windows.Forms;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Forms;
     using System.Windows.Input;
     using GalaSoft.MvvmLight.Messaging;
 
