@@ -433,9 +433,7 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     LocalPlugin.Remove(this.LocalPluginSelected);
                     LocalPlugin.Insert(--selectedIndex, selectedPlugin);
                     this.LocalPluginSelected = LocalPlugin.ElementAt(selectedIndex);
-                    foreach (IPlugin plugin in LocalPlugin) {
-                        plugin.Options.Order = LocalPlugin.IndexOf(plugin);
-                    }
+                    SetOrders(LocalPlugin);
                 }, () => (this.LocalPluginSelected != null && this.LocalPluginSelectedIndex != 0));
             }
         }
@@ -447,9 +445,7 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     LocalPlugin.Remove(this.LocalPluginSelected);
                     LocalPlugin.Insert(++selectedIndex, selectedPlugin);
                     this.LocalPluginSelected = LocalPlugin.ElementAt(selectedIndex);
-                    foreach (IPlugin plugin in LocalPlugin) {
-                        plugin.Options.Order = LocalPlugin.IndexOf(plugin);
-                    }
+                    SetOrders(LocalPlugin);
                 }, () => (this.LocalPluginSelected != null && this.LocalPluginSelectedIndex != LocalPlugin.Count - 1));
             }
         }
@@ -503,9 +499,7 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     ProviderPlugin.Remove(this.ProviderPluginSelected);
                     ProviderPlugin.Insert(--selectedIndex, selectedPlugin);
                     this.ProviderPluginSelected = ProviderPlugin.ElementAt(selectedIndex);
-                    foreach (IPlugin plugin in ProviderPlugin) {
-                        plugin.Options.Order = ProviderPlugin.IndexOf(plugin);
-                    }
+                    SetOrders(ProviderPlugin);
                 }, () => (this.ProviderPluginSelected != null && this.ProviderPluginSelectedIndex != 0));
             }
         }
@@ -517,9 +511,7 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     ProviderPlugin.Remove(this.ProviderPluginSelected);
                     ProviderPlugin.Insert(++selectedIndex, selectedPlugin);
                     this.ProviderPluginSelected = ProviderPlugin.ElementAt(selectedIndex);
-                    foreach (IPlugin plugin in ProviderPlugin) {
-                        plugin.Options.Order = ProviderPlugin.IndexOf(plugin);
-                    }
+                    SetOrders(ProviderPlugin);
                 }, () => (this.ProviderPluginSelected != null && this.ProviderPluginSelectedIndex != ProviderPlugin.Count - 1));
             }
         }
@@ -572,9 +564,7 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     SaverPlugin.Remove(this.SaverPluginSelected);
                     SaverPlugin.Insert(--selectedIndex, selectedPlugin);
                     this.SaverPluginSelected = SaverPlugin.ElementAt(selectedIndex);
-                    foreach (IPlugin plugin in SaverPlugin) {
-                        plugin.Options.Order = SaverPlugin.IndexOf(plugin);
-                    }
+                    SetOrders(SaverPlugin);
                 }, () => (this.SaverPluginSelected != null && this.SaverPluginSelectedIndex != 0));
             }
         }
@@ -586,9 +576,7 @@ namespace MetaVideoEditorEvolved.ViewModel {
                     SaverPlugin.Remove(this.SaverPluginSelected);
                     SaverPlugin.Insert(++selectedIndex, selectedPlugin);
                     this.SaverPluginSelected = SaverPlugin.ElementAt(selectedIndex);
-                    foreach (IPlugin plugin in SaverPlugin) {
-                        plugin.Options.Order = SaverPlugin.IndexOf(plugin);
-                    }
+                    SetOrders(SaverPlugin);
                 }, () => (this.SaverPluginSelected != null && this.SaverPluginSelectedIndex != SaverPlugin.Count - 1));
             }
         }
@@ -631,6 +619,12 @@ namespace MetaVideoEditorEvolved.ViewModel {
                 } else {
                     return "Images/ConfigDisabled.png";
                 }
+            }
+        }
+
+        static void SetOrders(IList<IPlugin> plugins) {
+            for (int index = 0; index < plugins.Count; index++) {
+                plugins[index].Options.Order = index;
             }
         }
 
